@@ -12,7 +12,7 @@ public class CLIENT_ClientSettingsScript : MonoBehaviour
 
     public void ChangeSettings(string characterName, float value)
     {
-        PlayerPrefs.SetFloat(characterName, 0);
+        PlayerPrefs.SetFloat(characterName, value);
     }
     // Start is called before the first frame update
     void Start()
