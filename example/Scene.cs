@@ -109,7 +109,7 @@ public class Scene
 
         var level = Make("Level", scene.transform);
         Make("Ground", level.transform, new Vector3(0, -0.5f, 0)).AddComponent<Collider>().size = new Vector3(60, 1, 60);
-        Make("Wall", level.transform, new Vector3(2.5f, 1, 5)).AddComponent<Collider>().size = new Vector3(2, 4, 1);
+        Make("Wall", level.transform, new Vector3(2.5f, 1, 5)).AddComponent<Collider>().size = new Vector3(3, 4, 1);
 
         scene.SetActive(true);
         PlayerLoop.RunFrame();
