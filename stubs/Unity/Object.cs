@@ -85,7 +85,7 @@ namespace UnityEngine
                 foreach (var e in l) n.Add(Clone(e, map));
                 return n;
             }
-            if (v is not null and not string and not Delegate && v.GetType().IsClass && v.GetType().IsSerializable)
+            if (v is not null and not string and not Delegate && v.GetType().IsClass && v.GetType().IsDefined(typeof(SerializableAttribute), false))
             {
                 var n = Activator.CreateInstance(v.GetType(), true);
                 CopyFields(v, n, map);
