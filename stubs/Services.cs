@@ -32,7 +32,7 @@ namespace Unity.Services.Authentication
 namespace Unity.Services.Relay.Models
 {
     public class Allocation { public Guid AllocationId = Guid.NewGuid(); }
-    public class JoinAllocation { public Guid AllocationId = Guid.NewGuid(); public string JoinCode; }
+    public class JoinAllocation { public Guid AllocationId = Guid.NewGuid(); }
 }
 
 namespace Unity.Services.Relay
@@ -48,7 +48,7 @@ namespace Unity.Services.Relay
             Task.FromResult(new string(Enumerable.Range(0, 6).Select(_ => CodeLetters[Random.Shared.Next(CodeLetters.Length)]).ToArray()));
 
         // There is no relay server to ask, so any code is taken.
-        public Task<JoinAllocation> JoinAllocationAsync(string joinCode) => Task.FromResult(new JoinAllocation { JoinCode = joinCode });
+        public Task<JoinAllocation> JoinAllocationAsync(string joinCode) => Task.FromResult(new JoinAllocation());
     }
 }
 
