@@ -224,7 +224,7 @@ namespace UnityEngine
         static void Each(string message)
         {
             foreach (var c in Object.FindObjectsByType<Component>(FindObjectsSortMode.None))
-                if (c.started && c.gameObject.activeInHierarchy && c.gameObject.components.Contains(c)) Send(c, message);
+                if (c.started && c != null && c.gameObject.activeInHierarchy) Send(c, message);
         }
 
         // One frame: Start where due, FixedUpdate, the hooks after physics (the network tick), Update, LateUpdate.
