@@ -319,8 +319,11 @@ public class PLAYER_PlayerScript : NetworkBehaviour
         TimeManager.OnTick -= TimeManagerTickEventHandler;
         TimeManager.OnPostTick -= TimeManagerPostTickEventHandler;
 
-        _camera.gameObject.SetActive(false);
-        Cursor.lockState = CursorLockMode.None;
+        if (IsOwner)
+        {
+            _camera.gameObject.SetActive(false);
+            Cursor.lockState = CursorLockMode.None;
+        }
     }
 
     void UpdateTag(string prev, string next, bool asServer) { nametag.text = next; }
@@ -370,7 +373,7 @@ public class PLAYER_PlayerScript : NetworkBehaviour
         {
             UIhealthBar.value = (float)escr.health.Value / (float)escr.maxHealth;
         }
-        if (!IsOwner && SERVER_GameManagementScript.Instance.currentGameState.Value == SERVER_GameManagementScript.GameState.PLAY)
+        if (!IsOwner && SERVER_GameManagementScript.Instance.currentGameState.Value == SERVER_GameManagementScript.GameState.PLAY && CLIENT_ClientManager.Instance.pls != null)
         {
             if (Physics.Linecast(_camera.position, CLIENT_ClientManager.Instance.pls._camera.position, visibilityBlockers))
             {

@@ -14,7 +14,7 @@ using Xunit;
 // Each job run from the example's scene with its own commands.
 public class JobTests
 {
-    readonly Scene scene = new Scene();
+    Scene scene = new Scene();
 
     void Run(params string[] commands)
     {
@@ -97,6 +97,18 @@ public class JobTests
     [Fact]
     public void StartPlaysTheRound()
     {
+        var server = new Scene(); // a dedicated server has no local player
+        InstanceFinder.ServerManager.StartConnection();
+        server.Run("connect Bob");
+        server.Run("connect Carol");
+        var errors = new StringWriter();
+        Console.SetError(errors);
+        server.gameManager.S_StartGame();
+        server.Frames(2);
+        Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+        Assert.Equal("", errors.ToString());
+
+        scene = new Scene();
         Round();
         Assert.Equal(SERVER_GameManagementScript.GameState.PLAY, SERVER_GameManagementScript.Instance.currentGameState.Value);
         Assert.True(Me.isGameStarted && Player("Bob").isGameStarted);
@@ -295,6 +307,8 @@ public class JobTests
         Round();
         var gun = Player("Bob").weapon0;
         Run("disconnect Bob");
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Assert.True(Me._camera.gameObject.activeSelf);
         Assert.Single(SERVER_GameManagementScript.Instance.N_Players);
         Assert.Single(Scene.Players());
         Assert.True(gun == null);
