@@ -64,7 +64,7 @@ public class Scene
         clientManager.gunsList.Add(Gun<WEAPON_BasicGun>("Rifle", prefabs, bullet, true, 5));
         clientManager.gunsList.Add(Gun<WEAPON_BasicGun>("Pistol", prefabs, bullet, false, 10));
         var burst = Gun<WEAPON_GunAlternateModesScript>("BurstGun", prefabs, bullet, false, 20);
-        burst.burstFireSettings = new BurstFire { enabled = true, burstLength = 3, burstDelayBetweenBullets = 4, CurrentBurstFireCount = -1 };
+        burst.burstFireSettings = new BurstFire { enabled = true, burstLength = 3, burstDelayBetweenBullets = 4 };
         clientManager.gunsList.Add(burst);
         var shotgun = Gun<WEAPON_ShotgunScript>("Shotgun", prefabs, bullet, false, 25);
         shotgun.bulletCount = 8;

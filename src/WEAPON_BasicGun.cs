@@ -183,9 +183,9 @@ public class WEAPON_BasicGun : SERVER_WeaponScript
 
     private bool IsHitValid(Collider hitCollider, Transform sourceTransform)
     {
-        // Rejects colliders parented to the shooter and colliders whose parent has no
-        // SERVER_EntityScript.
-        return hitCollider.transform.parent != sourceTransform && hitCollider.transform.parent.GetComponent<SERVER_EntityScript>() != null;
+        // Rejects colliders parented to the shooter and colliders with no parent or whose parent
+        // has no SERVER_EntityScript.
+        return hitCollider.transform.parent != null && hitCollider.transform.parent != sourceTransform && hitCollider.transform.parent.GetComponent<SERVER_EntityScript>() != null;
     }
 
 

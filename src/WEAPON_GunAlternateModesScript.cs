@@ -78,5 +78,5 @@ public class AltMode
 [System.Serializable]
 public class BurstFire : AltMode 
 {
-    public int burstLength, burstDelayBetweenBullets, CurrentBurstFireCount;
+    public int burstLength, burstDelayBetweenBullets, CurrentBurstFireCount = -1;
 }

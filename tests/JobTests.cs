@@ -47,13 +47,15 @@ public class JobTests
     }
 
     [Fact]
-    public void JoinStartsTheClientOnlyWithACode()
+    public void JoinStartsTheClientOnlyWithAHostsCode()
     {
-        Run("click join");
+        Run("click join", "type code NOPE42", "click join"); // no code, then one that no host gave: the buttons come back
         Assert.False(InstanceFinder.NetworkManager.ClientManager.Started);
+        Assert.True(scene.networkPanel.activeSelf);
 
+        Run("click host");
         var again = new Scene();
-        again.Run("type code ABC123");
+        again.Run("type code " + scene.codeDisplay.text);
         again.Run("click join");
         Assert.True(InstanceFinder.NetworkManager.ClientManager.Started);
         Assert.Equal("dtls", InstanceFinder.NetworkManager.GetComponent<FishyUnityTransport>().relayServerData.ConnectionType);
