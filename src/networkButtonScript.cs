@@ -79,10 +79,10 @@ public class networkButtonScript : MonoBehaviour
             CLIENT_ClientManager.Instance.playerName = nameField.text;
 
             if (!disableStartButton) {
-                createRelay();
+                disableStartButton = true;
+                hideNetworkButtons();
+                showNetworkButtonsIfFailed(createRelay());
             }
-            disableStartButton = true;
-            hideNetworkButtons();
         });
 
         onlineClientButton.onClick.AddListener(delegate
@@ -92,10 +92,10 @@ public class networkButtonScript : MonoBehaviour
 
             if (!disableStartButton)
             {
-                joinServer(codeField.text);
+                disableStartButton = true;
+                hideNetworkButtons();
+                showNetworkButtonsIfFailed(joinServer(codeField.text));
             }
-            disableStartButton = true;
-            hideNetworkButtons();
         });
 
         toggleCodeDisplay.onClick.AddListener(delegate
@@ -155,5 +155,21 @@ public class networkButtonScript : MonoBehaviour
     public void hideNetworkButtons()
     {
         gameObject.SetActive(false);
+    }
+
+    // Hosting or joining that gives no join code or false, or throws (the relay refuses a wrong code),
+    // shows the buttons again so that the player can retry.
+    private async void showNetworkButtonsIfFailed<T>(Task<T> starting)
+    {
+        try
+        {
+            if (!Equals(await starting, default(T))) { return; }
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogError(e);
+        }
+        disableStartButton = false;
+        gameObject.SetActive(true);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity Services' sign-in and relay (not rebuilt): no service is asked; IDs and join codes are made here.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unity.Services.Relay.Models;
@@ -41,14 +42,21 @@ namespace Unity.Services.Relay
     {
         public static RelayService Instance { get; } = new();
         const string CodeLetters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+        readonly HashSet<string> joinCodes = new();
 
         public Task<Allocation> CreateAllocationAsync(int maxConnections) => Task.FromResult(new Allocation());
 
-        public Task<string> GetJoinCodeAsync(Guid allocationId) =>
-            Task.FromResult(new string(Enumerable.Range(0, 6).Select(_ => CodeLetters[Random.Shared.Next(CodeLetters.Length)]).ToArray()));
+        public Task<string> GetJoinCodeAsync(Guid allocationId)
+        {
+            var code = new string(Enumerable.Range(0, 6).Select(_ => CodeLetters[Random.Shared.Next(CodeLetters.Length)]).ToArray());
+            joinCodes.Add(code);
+            return Task.FromResult(code);
+        }
 
-        // There is no relay server to ask, so any code is taken.
-        public Task<JoinAllocation> JoinAllocationAsync(string joinCode) => Task.FromResult(new JoinAllocation());
+        // Only a code that a host here was given is taken; the relay refuses any other.
+        public Task<JoinAllocation> JoinAllocationAsync(string joinCode) => joinCodes.Contains(joinCode)
+            ? Task.FromResult(new JoinAllocation())
+            : Task.FromException<JoinAllocation>(new ArgumentException("No allocation has the join code " + joinCode));
     }
 }
 

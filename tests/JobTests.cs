@@ -198,12 +198,18 @@ public class JobTests
         Run("look 0 -1", "frames 10", "key mouse0");
         Assert.Equal(75f, BobHealth);
         Assert.Equal(1, Player("Bob").escr.headshotParticles.plays);
+
+        var crate = new GameObject("Crate") { layer = Scene.HitboxLayer }; // at the scene root, with no parent
+        crate.AddComponent<Collider>().transform.position = new Vector3(0, 1.5f, 5);
+        Run("frames 10", "key mouse0");
+        Assert.Equal(65f, BobHealth);
     }
 
     [Fact]
     public void BurstFiresItsLengthFourTicksApart()
     {
         Round("click weapon 0 2");
+        Assert.Empty(Me.PlayerAudioSource.played); // not fired before a press
         Run("key mouse0", "frames 1");
         Assert.Equal(85f, BobHealth);
         Run("frames 3");
