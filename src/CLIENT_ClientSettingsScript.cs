@@ -57,7 +57,7 @@ public class CLIENT_ClientSettingsScript : MonoBehaviour
 
     public string S_getValue(string symbol)
     {
-        if (PlayerPrefs.GetString(symbol)  == null)
+        if (string.IsNullOrEmpty(PlayerPrefs.GetString(symbol)))
         {
             PlayerPrefs.SetString(symbol, "baseString");
         }

@@ -15,7 +15,7 @@ public class CLIENT_SliderHelperScript : CLIENT_SettingHelperIndividualScript
     private void LateUpdate()
     {
         float num;
-        if (float.TryParse(_inputField.text, out num))
+        if (float.TryParse(_inputField.text, out num) && num > 0)
         {
             Value = num;
             _slider.value = Mathf.Log10(num)/ 2 + 0.5f;

@@ -340,7 +340,7 @@ public class JobTests
         settings.ChangeSettings("volume", 0.25f);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume"));
         Assert.Equal(1, settings.i_getValue("fov"));
-        Assert.Equal("", settings.S_getValue("skin"));
+        Assert.Equal("baseString", settings.S_getValue("skin"));
 
         var dropdowns = new GameObject("Dropdowns");
         var sample = dropdowns.AddComponent<DropdownSample>();
