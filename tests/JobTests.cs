@@ -103,11 +103,11 @@ public class JobTests
         InstanceFinder.ServerManager.StartConnection();
         server.Run("connect Bob");
         server.Run("connect Carol");
-        var errors = new StringWriter();
+        var (errors, stderr) = (new StringWriter(), Console.Error);
         Console.SetError(errors);
         server.gameManager.S_StartGame();
         server.Frames(2);
-        Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+        Console.SetError(stderr);
         Assert.Equal("", errors.ToString());
 
         scene = new Scene();
