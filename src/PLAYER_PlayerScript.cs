@@ -63,12 +63,12 @@ public class PLAYER_PlayerScript : NetworkBehaviour
     private bool[] GetControls(uint intCon) { return Helpers.DeserializeUint(intCon); }
     private bool[] GetControls() { return GetControls(controls); }
     void SendControls(bool[] bits) {
-        uint inty = 0;
+        uint packed = 0;
         for (int i = 31; i >= 0; i--) {
-            inty <<= 1;
-            if (bits[i]) { inty |= 1; }
+            packed <<= 1;
+            if (bits[i]) { packed |= 1; }
         }
-        controls = inty;
+        controls = packed;
     }
 
     public Vector2 rotation = Vector2.zero;
@@ -174,8 +174,8 @@ public class PLAYER_PlayerScript : NetworkBehaviour
     }
     public void UpdateWeaponTransform(SERVER_WeaponScript weapon)
     {
-        var oldTrans = transform.rotation;
-        var oldTransAlt = UI_physObjs.rotation;
+        var oldRotation = transform.rotation;
+        var oldPhysObjsRotation = UI_physObjs.rotation;
 
         transform.rotation = Quaternion.identity;
         UI_physObjs.rotation = Quaternion.identity;
@@ -184,24 +184,24 @@ public class PLAYER_PlayerScript : NetworkBehaviour
         weapon.transform.SetParent(UI_physObjs);
         weapon.transform.localEulerAngles = weapon.pivotRotOnPlayer;
 
-        transform.rotation = oldTrans;
-        UI_physObjs.rotation = oldTransAlt;
+        transform.rotation = oldRotation;
+        UI_physObjs.rotation = oldPhysObjsRotation;
     }
 
     private void UpdateWeaponVisual(bool offhanding) {
         if (weapon0 == null || weapon1 == null) { return; }
-        var rot = weapon().spread;
+        var currentSpread = weapon().spread;
         if (offhanding)
         {
             weapon0.gameObject.SetActive(false);
             weapon1.gameObject.SetActive(true);
-            weapon1.spread = rot;
+            weapon1.spread = currentSpread;
         }
         else
         {
             weapon1.gameObject.SetActive(false);
             weapon0.gameObject.SetActive(true);
-            weapon0.spread = rot;
+            weapon0.spread = currentSpread;
         }
         _offhandingCache = offhanding;
     }
@@ -371,7 +371,7 @@ public class PLAYER_PlayerScript : NetworkBehaviour
     {
         if (IsOwner)
         {
-            UIhealthBar.value = (float)escr.health.Value / (float)escr.maxHealth;
+            UIhealthBar.value = escr.health.Value / escr.maxHealth;
         }
         if (!IsOwner && SERVER_GameManagementScript.Instance.currentGameState.Value == SERVER_GameManagementScript.GameState.PLAY && CLIENT_ClientManager.Instance.pls != null)
         {
@@ -463,13 +463,13 @@ public class PLAYER_PlayerScript : NetworkBehaviour
                 bits.Add(mb2);
             }
 
-            var bitsEdisit = new bool[32];
+            var paddedBits = new bool[32];
             // Set bits accordingly
             for (int i = 0; i < bits.Count; i++)
             {
-                bitsEdisit[i] = bits[i];
+                paddedBits[i] = bits[i];
             }
-            SendControls(bitsEdisit);
+            SendControls(paddedBits);
 
             // Construct a MoveData and send it to the server via Replicate
             MovementData md = new(
@@ -539,35 +539,35 @@ public class PLAYER_PlayerScript : NetworkBehaviour
         groundedStatus = isGrounded();
         if (!groundedStatus) { groundedFrame = false; }
 
-        Vector3 vector = Vector3.zero;
+        Vector3 moveDirection = Vector3.zero;
         if (controls[0])
         {
-            vector.x++;
+            moveDirection.x++;
         }
 
         if (controls[1])
         {
-            vector.x--;
+            moveDirection.x--;
         }
 
         if (controls[2])
         {
-            vector.z++;
+            moveDirection.z++;
         }
 
         if (controls[3])
         {
-            vector.z--;
+            moveDirection.z--;
         }
 
-        vector = Quaternion.Euler(transform.rotation.eulerAngles + new Vector3(0, -90f, 0)) * vector;
+        moveDirection = Quaternion.Euler(transform.rotation.eulerAngles + new Vector3(0, -90f, 0)) * moveDirection;
 
-        Vector3 vector2 = new Vector3(velocity.x, 0f, velocity.z);
-        currentSpeed = Vector3.Dot(vector2, vector);
+        Vector3 horizontalVelocity = new Vector3(velocity.x, 0f, velocity.z);
+        currentSpeed = Vector3.Dot(horizontalVelocity, moveDirection);
 
-        float num = Mathf.Clamp(SERVER_settingsScript.Instance.sv_moveSpeed.Value - currentSpeed, 0f, SERVER_settingsScript.Instance.sv_moveSpeed.Value / 50);
-        Vector3 vector3 = vector2 + (vector.normalized * num);
-        velocity = new Vector3(vector3.x, velocity.y - SERVER_settingsScript.Instance.sv_gravityMult.Value, vector3.z);
+        float addedSpeed = Mathf.Clamp(SERVER_settingsScript.Instance.sv_moveSpeed.Value - currentSpeed, 0f, SERVER_settingsScript.Instance.sv_moveSpeed.Value / 50);
+        Vector3 acceleratedVelocity = horizontalVelocity + (moveDirection.normalized * addedSpeed);
+        velocity = new Vector3(acceleratedVelocity.x, velocity.y - SERVER_settingsScript.Instance.sv_gravityMult.Value, acceleratedVelocity.z);
 
         if (groundedFrame)
         {
@@ -598,10 +598,10 @@ public class PLAYER_PlayerScript : NetworkBehaviour
         {
             CurrentPreciseTick = md.Tick;
 
-            var f = weapon();
-            f.evalMB0(controls[7]);
-            f.evalMB1(controls[8]);
-            f.evalMB2(controls[9]);
+            var currentWeapon = weapon();
+            currentWeapon.evalMB0(controls[7]);
+            currentWeapon.evalMB1(controls[8]);
+            currentWeapon.evalMB2(controls[9]);
         }
 
         if (IsOwner && replicateState == ReplicateState.CurrentFuture) { updateCamera(rotation.x); }
