@@ -140,7 +140,7 @@ public class WEAPON_BasicGun : SERVER_WeaponScript
         Transform srctransform = source.transform;
         // Default end point is at full range from the camera, even when the ray starts elsewhere.
         hitPosition = source._camera.position + ray.direction * wv_maxRange;
-        var hits = Physics.RaycastAll(ray, (float)wv_maxRange, (int)CLIENT_ClientManager.Instance.universalMask, QueryTriggerInteraction.Ignore); // This is now an array
+        var hits = Physics.RaycastAll(ray, wv_maxRange, CLIENT_ClientManager.Instance.universalMask, QueryTriggerInteraction.Ignore); // This is now an array
 
         // RaycastAll returns hits in no set order, so they are sorted nearest first. Hits that are
         // not valid are skipped but still move hitPosition, so when nothing is valid, the result
