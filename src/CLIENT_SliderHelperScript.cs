@@ -14,11 +14,11 @@ public class CLIENT_SliderHelperScript : CLIENT_SettingHelperIndividualScript
 
     private void LateUpdate()
     {
-        float num;
-        if (float.TryParse(_inputField.text, out num) && num > 0)
+        float typedValue;
+        if (float.TryParse(_inputField.text, out typedValue) && typedValue > 0)
         {
-            Value = num;
-            _slider.value = Mathf.Log10(num)/ 2 + 0.5f;
+            Value = typedValue;
+            _slider.value = Mathf.Log10(typedValue)/ 2 + 0.5f;
         }
         else
         {
